@@ -30,21 +30,21 @@ namespace OperationPerformanceClient.Publish
             filecount = 0;
             /**打开XML**/
             XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.Load(Application.StartupPath + "\\OperationPerformanceupdate.xml");
+            xmlDoc.Load(Path.Combine(Application.StartupPath, "OperationPerformanceupdate.xml"));
             /**删除原始的RemoteFileList**/
             XmlNode RemoteFileList = xmlDoc.SelectSingleNode("/update/fileList");
             // Old entries are cleared so every run rebuilds the list from scratch rather than
             // appending duplicates.
             RemoteFileList.RemoveAll();
             webPath = xmlDoc.SelectSingleNode("update").Attributes["webpath"].Value.ToString();
-            absPath = Application.StartupPath + "\\operationFileList\\";
+            absPath = Path.Combine(Application.StartupPath, "operationFileList") + Path.DirectorySeparatorChar;
             /**批量生产UpdateFile节点元素**/
             getFile(absPath, RemoteFileList, xmlDoc);
             // The count attribute must already exist in the manifest; it is overwritten, not
             // created.
             xmlDoc.SelectSingleNode("update").Attributes["count"].Value = filecount.ToString();
             /**保存XML文件**/
-            xmlDoc.Save(Application.StartupPath + "\\OperationPerformanceupdate.xml");
+            xmlDoc.Save(Path.Combine(Application.StartupPath, "OperationPerformanceupdate.xml"));
             MessageBox.Show("发布成功！");
             this.Close();
         }
@@ -62,7 +62,7 @@ namespace OperationPerformanceClient.Publish
                 XmlElement element = (XmlElement)xd.CreateElement("file");
                 element.SetAttribute("name", fi.Name);
                 // Paths are stored relative to the release folder by removing absPath, which ends
-                // in a backslash, so "sub\a.dll" has no leading separator; the replacement is
+                // in a separator, so "sub\a.dll" has no leading separator; the replacement is
                 // case-sensitive.
                 element.SetAttribute("virname", fi.FullName.Replace(absPath, ""));
                 element.SetAttribute("size", fi.Length.ToString());
