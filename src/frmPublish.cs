@@ -36,7 +36,7 @@ namespace OperationPerformanceClient.Publish
             // Old entries are cleared so every run rebuilds the list from scratch rather than
             // appending duplicates.
             RemoteFileList.RemoveAll();
-            webPath = xmlDoc.SelectSingleNode("update").Attributes["webpath"].Value.ToString();
+            webPath = xmlDoc.SelectSingleNode("update").Attributes["webpath"].Value;
             absPath = Path.Combine(Application.StartupPath, "operationFileList") + Path.DirectorySeparatorChar;
             /**批量生产UpdateFile节点元素**/
             getFile(absPath, RemoteFileList, xmlDoc);
@@ -59,7 +59,7 @@ namespace OperationPerformanceClient.Publish
             {
                 filecount++;
                 FileInfo fi = new FileInfo(filePath);
-                XmlElement element = (XmlElement)xd.CreateElement("file");
+                XmlElement element = xd.CreateElement("file");
                 element.SetAttribute("name", fi.Name);
                 // Paths are stored relative to the release folder by removing absPath, which ends
                 // in a separator, so "sub\a.dll" has no leading separator; the replacement is
